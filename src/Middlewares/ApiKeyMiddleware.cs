@@ -44,7 +44,7 @@ public static class ApiKeyMiddleware
 		});
 	}
 
-	public static async Task<bool> HasValidApiKeyHeader(this HttpContext context, string chaveValida)
+	public static async Task<bool> HasValidApiKeyHeader(this HttpContext context, string chaveValida, ILogger? logger = null)
 	{
 		if (string.IsNullOrWhiteSpace(chaveValida))
 			return true;
@@ -73,7 +73,7 @@ public static class ApiKeyMiddleware
 		}
 		catch (UnauthorizedException ex)
 		{
-			_logger?.LogError(ex, "Erro na validação de chave API: {Message}", ex.Message);
+			(logger ?? _logger)?.LogError(ex, "Erro na validação de chave API: {Message}", ex.Message);
 
 			context.Response.StatusCode = StatusCodes.Status401Unauthorized;
 			await context.Response.WriteAsJsonAsync(ex.ToOutputErrorApi());
@@ -82,7 +82,7 @@ public static class ApiKeyMiddleware
 		}
 		catch (Exception ex)
 		{
-			_logger?.LogError(ex, "Erro não esperado : {Message}", ex.Message);
+			(logger ?? _logger)?.LogError(ex, "Erro não esperado : {Message}", ex.Message);
 
 			context.Response.StatusCode = StatusCodes.Status500InternalServerError;
 

@@ -1,6 +1,6 @@
 using IXTEREN.ApiCommons.Interfaces;
 using IXTEREN.ApiCommons.Models.Configuration;
-using IXTEREN.ApiCommons.Models.Responses;
+using IXTEREN.ApiCommons.Models.Response;
 
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;

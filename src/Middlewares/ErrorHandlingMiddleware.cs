@@ -1,6 +1,7 @@
 using IXTEREN.ApiCommons.Models.Response;
 using IXTEREN.Padrao;
 using IXTEREN.Padrao.Exceptions;
+using IXTEREN.Padrao.Modelos;
 using IXTEREN.Padrao.Validators;
 using FluentValidation;
 using Microsoft.AspNetCore.Http;

@@ -51,7 +51,7 @@ public class JwtBearerAuthHeaderMiddleware
         var token = authHeader.Substring("Bearer ".Length);
         // The audience passed to validation falls back to "UnknownAudience" when no API namespace
         // is configured, so validation still runs instead of failing on a null argument.
-        var validToken = _tokenJWTService.ValidarTokenJwt(apiNamespace: ConfigurationHelper.GetApiNamespace() ?? "UnknownAudience",tokenString: token, out var erroTokenFornecido);
+        var validToken = _tokenJWTService.ValidarTokenJwt(audiencia: ConfigurationHelper.GetApiNamespace() ?? "UnknownAudience",token: token, out var erroTokenFornecido);
         // A non-empty error message rejects the token even if a token object came back; both
         // checks must pass.
         if (!string.IsNullOrEmpty(erroTokenFornecido) || validToken == null)

@@ -18,6 +18,7 @@ using IXTEREN.Padrao.Modelos;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using FluentValidation;
+using JsonDifferentThanExpectedException = IXTEREN.ApiCommons.Models.Exception.JsonDifferentThanExpectedException;
 
 namespace IXTEREN.ApiCommons.Services
 {
@@ -439,7 +440,7 @@ namespace IXTEREN.ApiCommons.Services
                     var content = new StringContent(string.Join("&", formData), Encoding.UTF8, pMediaType);
                     request.Content = content;
 
-                    _idRequisicao = GerarIdRequisicao(request, content?.ToString() ?? "", pNumeroProposta, MetodosAPI.POST);
+                    _idRequisicao = GerarIdRequisicao(request, await content.ReadAsStringAsync(), pNumeroProposta, MetodosAPI.POST);
                 }
                 else
                 {
@@ -559,7 +560,7 @@ namespace IXTEREN.ApiCommons.Services
                     }
                 }
 
-                var _idReq = GerarIdRequisicao(request, content?.ToString() ?? "", pNumeroProposta, MetodosAPI.PUT);
+                var _idReq = GerarIdRequisicao(request, await content.ReadAsStringAsync(), pNumeroProposta, MetodosAPI.PUT);
 
                 using (HttpResponseMessage response = await _httpClient.SendAsync(request))
                 {

@@ -1,4 +1,4 @@
-using IXTEREN.Padrao.Interfaces;
+using IXTEREN.ApiCommons.Models.Configuration;
 using Microsoft.Extensions.Logging;
 
 namespace IXTEREN.ApiCommons.Services

@@ -1,6 +1,8 @@
 using IXTEREN.ApiCommons.Models.Configuration;
 using IXTEREN.Padrao.Exceptions;
 using IXTEREN.Padrao.Interfaces;
+using IAppSettings = IXTEREN.ApiCommons.Models.Configuration.IAppSettings;
+using InternalServerErrorException = IXTEREN.ApiCommons.Models.Exception.InternalServerErrorException;
 using IXTEREN.Padrao.Modelos;
 using HeyRed.Mime;
 using Microsoft.Extensions.Logging;
@@ -13,7 +15,7 @@ namespace IXTEREN.ApiCommons.Services
 	{
 		private readonly IPropostaService _propostaService;
 
-		public GedService(ILogger<GedService<T>> logger, IOptions<IAppSettings> appSettings, IPropostaService propostaService) : base(logger, appSettings)
+		public GedService(ILogger<GedService<T>> logger, IOptions<IAppSettings> appSettings, IPropostaService propostaService) : base(logger, appSettings.Value)
 		{
 			_propostaService = propostaService;
 		}

@@ -85,6 +85,7 @@ public static class SwaggerService
             // schemas.
             c.UseInlineDefinitionsForEnums();
             c.OperationFilter<XApiKeyHeaderParameter>();
+            c.SchemaFilter<EnumSchemaFilter>();
             c.EnableAnnotations();
 
             // A missing XML file is silently ignored rather than failing startup.

@@ -15,7 +15,7 @@ public class ValidatTokenJwtService : IValidateTokenJwtService, ITransient
     {
     }
 
-    public JwtSecurityToken? ValidarTokenJWT(string audiencia, string token, out string erro)
+    public JwtSecurityToken? ValidarTokenJwt(string audiencia, string token, out string erro)
     {
         // Token and audience are passed in swapped order; TokenService takes token first.
         return TokenService.IsValidToken(token, audiencia, out erro);

@@ -1,0 +1,8 @@
+namespace IXTEREN.ApiCommons.Interfaces;
+
+/// <summary>
+/// Endpoint metadata that makes the API key check use the webhook key.
+/// </summary>
+public interface IWebhookMetadata
+{
+}
