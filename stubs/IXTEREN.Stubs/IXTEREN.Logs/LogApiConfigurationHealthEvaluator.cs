@@ -25,9 +25,9 @@ public static class LogApiConfigurationHealthEvaluator
             return new(LogApiHealthStatus.Unhealthy, "Provedor de estado das regras de Log API não registrado.", data);
         }
 
-        var status = scopes.Select(stateProvider.GetStatus).ToArray();
-        var naoAplicados = scopes.Where((_, indice) => status[indice]?.Snapshot is null).ToArray();
-        var aplicados = status.Where(item => item?.Snapshot is not null).Select(item => item!).ToArray();
+        var estados = scopes.Select(escopo => (Escopo: escopo, Status: stateProvider.GetStatus(escopo))).ToArray();
+        var naoAplicados = estados.Where(estado => estado.Status?.Snapshot is null).Select(estado => estado.Escopo).ToArray();
+        var aplicados = estados.Where(estado => estado.Status?.Snapshot is not null).Select(estado => estado.Status!).ToArray();
         foreach (var item in aplicados)
         {
             data[$"scope.{item.Scope}.version"] = item.Snapshot!.Version;
