@@ -34,7 +34,7 @@ public static class HealthCheckEndpoint
                         Data = entry.Value.Data
                     }),
                     Errors = result.Entries
-                        .Where(entry => entry.Value.Status == HealthStatus.Degraded)
+                        .Where(entry => entry.Value.Status != HealthStatus.Healthy)
                         .Select(entry => new
                         {
                             Name = entry.Key,

@@ -69,9 +69,9 @@ public class JwtBearerAuthHeaderMiddleware
             await WriteErrorResponse(context, 401, "invalid_claims", "Token inválido, favor entrar em contato com a LanlaLor.");
             return;
         }
-        // The identity is built without an authentication type, so IsAuthenticated on it stays
-        // false even though the token was validated.
-        var principal = new ClaimsPrincipal(new ClaimsIdentity(claims));
+        // The identity carries the "Bearer" authentication type, so IsAuthenticated is true for the
+        // validated caller.
+        var principal = new ClaimsPrincipal(new ClaimsIdentity(claims, "Bearer"));
         context.User = principal;
         await _next(context);
     }

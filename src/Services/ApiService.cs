@@ -519,7 +519,7 @@ namespace IXTEREN.ApiCommons.Services
 
             var _idReq = GerarIdRequisicao(request, request.Content?.ToString() ?? "", pNumeroProposta, MetodosAPI.PUT);
 
-            HttpResponseMessage response = await _httpClient.SendAsync(request);
+            using HttpResponseMessage response = await _httpClient.SendAsync(request);
             retorno = await response.Content.ReadAsStringAsync();
             httpStatusCode = response.StatusCode;
 

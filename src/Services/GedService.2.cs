@@ -75,9 +75,9 @@ namespace IXTEREN.ApiCommons.Services
 				Directory.CreateDirectory(caminhoDoDiretorio);
 			}
 
-			// FileMode.Create would truncate a file created between the existence check and this
-			// line.
-			FileStream arquivoFisico = new(caminhoArquivo, FileMode.Create, FileAccess.Write);
+			// FileMode.CreateNew throws rather than truncate a file created between the existence
+			// check and this line.
+			using FileStream arquivoFisico = new(caminhoArquivo, FileMode.CreateNew, FileAccess.Write);
 
 			// The size recorded for the proposal is the byte count, e.g. 1 MiB gives 1048576.
 			pTamanho = pArquivo.Length;

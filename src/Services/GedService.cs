@@ -153,8 +153,8 @@ public class GedService : BaseService, IGedService, IScoped
         }
 
         var caminhoArquivo = _appSettings.CaminhoDocumentoGed(pNumeroProposta, pNomeArquivo);
-        // An existing file is never overwritten: the call returns false and pTamanho stays 0, even
-        // though FileMode.Create below would truncate.
+        // An existing file is never overwritten: the call returns false and pTamanho stays 0, and
+        // FileMode.CreateNew below throws for a file created after this check.
         if (File.Exists(caminhoArquivo))
         {
             _logger.LogWarning("Documento ('{NomeArquivo}') já existe no diretório para proposta {NumeroProposta}.", pNomeArquivo, pNumeroProposta);
@@ -174,7 +174,7 @@ public class GedService : BaseService, IGedService, IScoped
             Directory.CreateDirectory(dirGed);
         }
 
-        using (FileStream stream = new(caminhoArquivo, FileMode.Create, FileAccess.Write))
+        using (FileStream stream = new(caminhoArquivo, FileMode.CreateNew, FileAccess.Write))
         {
             // The size reported is the byte count of the input, e.g. a 2048-byte array gives
             // pTamanho = 2048; an empty array writes an empty file and still returns true.

@@ -34,7 +34,7 @@ public class OutrasPecasTests
             app.UseApiKeyValidation(new BaseApiSettings { ApiKey = "geral", WebhookApiKey = "gancho" });
             app.UseMiddleware<JwtBearerAuthHeaderMiddleware>();
         }
-        app.MapGet("/sub", (ClaimsPrincipal usuario) => usuario.FindFirst("sub")?.Value);
+        app.MapGet("/sub", (ClaimsPrincipal usuario) => usuario.Identity!.IsAuthenticated ? usuario.FindFirst("sub")?.Value : "anônimo");
         app.MapPost("/auth/token", () => "livre");
         app.MapGet("/webhook/x", () => "gancho");
         app.MapGet("/erro/{tipo}", string (string tipo) => throw (tipo switch

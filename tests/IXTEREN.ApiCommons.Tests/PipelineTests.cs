@@ -133,6 +133,11 @@ public class PipelineTests(ExemploFactory exemplo) : IClassFixture<ExemploFactor
         Assert.Equal("Healthy", saida.GetProperty("status").GetString());
         Assert.Equal(["LogApiConfiguration", "LogApiPersistence"], saida.GetProperty("entries").EnumerateArray().Select(entrada => entrada.GetProperty("name").GetString()));
         Assert.Empty(saida.GetProperty("errors").EnumerateArray());
+
+        using var semSnapshot = new ExemploFactory("LogApiConfiguration:Scopes:0=sem-snapshot");
+        var unhealthy = await semSnapshot.Cliente(null).GetAsync("/hc");
+        Assert.Equal(HttpStatusCode.PreconditionRequired, unhealthy.StatusCode);
+        Assert.Equal(["LogApiConfiguration"], (await unhealthy.JsonAsync()).GetProperty("errors").EnumerateArray().Select(erro => erro.GetProperty("name").GetString()));
     }
 
     [Fact]

@@ -52,7 +52,7 @@ public class TokenEConfiguracaoTests
     public void BaseAppSettings_LidoDoJsonMontaOCaminhoGedDentroDaPastaDaProposta()
     {
         const string json = """
-            { "Produto": 2, "UrlApiGed": "http://127.0.0.1:5081", "DiretorioGED": "/dados/ged",
+            { "Produto": 2, "UrlApiGed": "http://127.0.0.1:5081", "DiretorioGED": "/dados/ged", "UrlAppContabil": "http://127.0.0.1:5082",
               "ApiSettings": { "ApiKey": "k", "WebhookApiKey": "w", "UserSettings": { "LoginUsuario": "sistema" } } }
             """;
         var settings = new ConfigurationBuilder().AddJsonStream(new MemoryStream(Encoding.UTF8.GetBytes(json))).Build().Get<BaseAppSettings>()!;
@@ -60,6 +60,7 @@ public class TokenEConfiguracaoTests
 
         Assert.Equal(2, settings.Produto);
         Assert.Equal("http://127.0.0.1:5081", settings.UrlApiGed);
+        Assert.Equal("http://127.0.0.1:5082", settings.URL_Contabil);
         Assert.Equal(("k", "w", "sistema"), (apiSettings.ApiKey, apiSettings.WebhookApiKey, apiSettings.UserSettings.LoginUsuario));
         Assert.Equal("/dados/ged/12/a.pdf", settings.CaminhoDocumentoGed(12, "a.pdf"));
         Assert.Throws<ArgumentException>(() => settings.CaminhoDocumentoGed(1, "../12/a.pdf"));

@@ -17,8 +17,8 @@ public class BaseAppSettings : IAppSettings
 	public string UrlBackCartao { get; set; } = null!;
 	public string UrlBackFgts { get; set; } = null!;
 
-	public string UrlAppComissoes { get; }
-	public string UrlAppContabil { get; }
+	public string UrlAppComissoes { get; set; } = null!;
+	public string UrlAppContabil { get; set; } = null!;
 
 	public string UrlApiConsig { get; set; } = null!;
 	public string UrlApiCartao { get; set; } = null!;

@@ -1,7 +1,7 @@
 namespace IXTEREN.ApiCommons.Models.Output
 {
     /// <summary>
-    /// Body of the /hc route: overall status, each check, and the degraded checks as errors.
+    /// Body of the /hc route: overall status, each check, and the checks not healthy as errors.
     /// </summary>
     public class OutputHealthCheck
     {
