@@ -92,8 +92,8 @@ public sealed class IxterenAuthenticationHandler : AuthenticationHandler<Authent
         var identity = new ClaimsIdentity(
             claims,
             Scheme.Name,
-            "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name",
-            "http://schemas.microsoft.com/ws/2008/06/identity/claims/role");
+            ClaimTypes.Name,
+            ClaimTypes.Role);
 
         var principal = new ClaimsPrincipal(identity);
         var ticket = new AuthenticationTicket(principal, Scheme.Name);

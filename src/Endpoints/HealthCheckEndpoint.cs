@@ -44,7 +44,7 @@ public static class HealthCheckEndpoint
 
                 // 204 is kept only if the overall status is none of the three enum values handled
                 // below.
-                int statusCode = 204;
+                int statusCode = StatusCodes.Status204NoContent;
 
                 switch (result.Status)
                 {

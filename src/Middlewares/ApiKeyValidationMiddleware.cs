@@ -1,3 +1,4 @@
+using IXTEREN.ApiCommons.Authentication;
 using IXTEREN.ApiCommons.Interfaces;
 using IXTEREN.ApiCommons.Models.Configuration;
 using IXTEREN.ApiCommons.Models.Response;
@@ -57,7 +58,7 @@ namespace IXTEREN.ApiCommons.Middlewares
 
             // Anonymous endpoints skip the key check, except "/auth/token", which always needs a
             // valid key.
-            if (hasAllowAnonymous && !context.Request.Path.Equals("/auth/token"))
+            if (hasAllowAnonymous && !context.Request.Path.Equals(IxterenAuthenticationDefaults.TokenRoute))
             {
                 await _next(context);
                 return;

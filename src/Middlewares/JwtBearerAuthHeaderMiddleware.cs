@@ -1,5 +1,6 @@
 using System.Security.Claims;
 using System.Text.Json;
+using IXTEREN.ApiCommons.Authentication;
 using IXTEREN.ApiCommons.Helpers;
 using IXTEREN.ApiCommons.Interfaces;
 using IXTEREN.ApiCommons.Models.Response;
@@ -13,7 +14,7 @@ public class JwtBearerAuthHeaderMiddleware
     private readonly RequestDelegate _next;
     private readonly IValidateTokenJwtService _tokenJWTService;
     private readonly ILogger<JwtBearerAuthHeaderMiddleware> _logger;
-    public const string C_ROTA_AUTH_TOKEN = "/auth/token";
+    public const string C_ROTA_AUTH_TOKEN = IxterenAuthenticationDefaults.TokenRoute;
     public JwtBearerAuthHeaderMiddleware(RequestDelegate next, ILogger<JwtBearerAuthHeaderMiddleware> logger, IConfiguration configuration, IValidateTokenJwtService tokenJWTService)
     {
         _next = next;
@@ -36,7 +37,7 @@ public class JwtBearerAuthHeaderMiddleware
         if (context.Request.Headers == null || !context.Request.Headers.ContainsKey("Authorization"))
         {
             _logger.LogWarning("Requisição sem cabeçalho de autorização para rota '{Rota}'", caminho);
-            await WriteErrorResponse(context, 401, "missing_authorization", "Cabeçalho de autorização ausente.");
+            await WriteErrorResponse(context, StatusCodes.Status401Unauthorized, "missing_authorization", "Cabeçalho de autorização ausente.");
             return;
         }
         var authHeader = context.Request.Headers["Authorization"].FirstOrDefault();
@@ -45,7 +46,7 @@ public class JwtBearerAuthHeaderMiddleware
         if (authHeader == null || !authHeader.StartsWith("Bearer "))
         {
             _logger.LogWarning("Requisição com cabeçalho autorização inválido '{Rota}'", caminho);
-            await WriteErrorResponse(context, 401, "invalid_authorization", "Cabeçalho de autorização inválido.");
+            await WriteErrorResponse(context, StatusCodes.Status401Unauthorized, "invalid_authorization", "Cabeçalho de autorização inválido.");
             return;
         }
         var token = authHeader.Substring("Bearer ".Length);
@@ -57,7 +58,7 @@ public class JwtBearerAuthHeaderMiddleware
         if (!string.IsNullOrEmpty(erroTokenFornecido) || validToken == null)
         {
             _logger.LogWarning("Token JWT inválido para rota {Rota}: {Erro}", caminho, erroTokenFornecido);
-            await WriteErrorResponse(context, 401, "invalid_token", "Token inválido.", new() { erroTokenFornecido });
+            await WriteErrorResponse(context, StatusCodes.Status401Unauthorized, "invalid_token", "Token inválido.", new() { erroTokenFornecido });
             return;
         }
         List<Claim>? claims = validToken?.Claims.ToList();
@@ -66,7 +67,7 @@ public class JwtBearerAuthHeaderMiddleware
         if (claims == null || claims.Count == 0)
         {
             _logger.LogWarning("Token JWT sem claims para rota {Rota}", caminho);
-            await WriteErrorResponse(context, 401, "invalid_claims", "Token inválido, favor entrar em contato com a LanlaLor.");
+            await WriteErrorResponse(context, StatusCodes.Status401Unauthorized, "invalid_claims", "Token inválido, favor entrar em contato com a LanlaLor.");
             return;
         }
         // The identity carries the "Bearer" authentication type, so IsAuthenticated is true for the

@@ -1,5 +1,6 @@
 using IXTEREN.Acesso.BLL;
 using IXTEREN.Acesso.DML.TiposAcesso;
+using IXTEREN.ApiCommons.Authentication;
 using IXTEREN.ApiCommons.Helpers;
 using IXTEREN.ApiCommons.Interfaces;
 using IXTEREN.ApiCommons.Models.Configuration;
@@ -73,8 +74,8 @@ namespace IXTEREN.ApiCommons.Services
 
             var claims = new[]
             {
-                new Claim("codigo_usuario", usuario.CodigoUsuario.ToString()),
-                new Claim("login_usuario", usuario.Login),
+                new Claim(IxterenClaimTypes.CodigoUsuario, usuario.CodigoUsuario.ToString()),
+                new Claim(IxterenClaimTypes.LoginUsuario, usuario.Login),
                 new Claim("DataExpiracao", expires.ToString("O")),
                 new Claim("CreatedAt", DateTime.Now.ToString("O")),
                 new Claim("CreatedOnMachine", machineName),
