@@ -35,9 +35,7 @@ public static class ApiKeyMiddleware
 
 			var apiKey = path.Contains("webhook", StringComparison.OrdinalIgnoreCase) ? settings.WebhookApiKey : settings.ApiKey;
 
-			var exibidaNoHeader = await context.HasValidApiKeyHeader(apiKey);
-
-			if (!exibidaNoHeader) return;
+			if (!await context.HasValidApiKeyHeader(apiKey)) return;
 
 			await next(context);
 			return;
@@ -63,8 +61,7 @@ public static class ApiKeyMiddleware
 				throw new UnauthorizedException("Chave API no cabeçalho deve ter conteúdo válido.");
 			}
 
-			var isSameStr = chaveRecebida == chaveValida;
-			if (!isSameStr)
+			if (chaveRecebida != chaveValida)
 			{
 				throw new UnauthorizedException("Chave inválida - {0}", chaveRecebida);
 			}

@@ -53,7 +53,7 @@ namespace IXTEREN.ApiCommons.Middlewares
             // matches, so the general key applies.
             var endpoint = context.GetEndpoint();
 
-            var isWebhookBoolean = endpoint?.Metadata.GetMetadata<IWebhookMetadata>() != null;
+            var isWebhook = endpoint?.Metadata.GetMetadata<IWebhookMetadata>() != null;
             var hasAllowAnonymous = endpoint?.Metadata.GetMetadata<IAllowAnonymous>() != null;
 
             // Anonymous endpoints skip the key check, except "/auth/token", which always needs a
@@ -64,7 +64,7 @@ namespace IXTEREN.ApiCommons.Middlewares
                 return;
             }
 
-            var validApiKey = isWebhookBoolean ? _settings.WebhookApiKey : _settings.ApiKey;
+            var validApiKey = isWebhook ? _settings.WebhookApiKey : _settings.ApiKey;
 
             // The next middleware runs only when the header holds the expected key; otherwise the
             // pipeline stops here.

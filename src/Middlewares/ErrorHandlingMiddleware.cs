@@ -47,7 +47,7 @@ public class ErrorHandlingMiddleware(RequestDelegate next, bool externalConsumer
 			}
 			else
 			{
-				// Os detalhes do inner geralmente sg mais úteis.
+				// Os detalhes do inner geralmente são mais úteis.
 				await HandleExceptionAsync(context, ex.InnerException);
 			}
 		}
@@ -70,21 +70,21 @@ public class ErrorHandlingMiddleware(RequestDelegate next, bool externalConsumer
 		context.Response.ContentType = "application/json";
 
 		// Usado principalmente na fase de teste/desenvolvimento para facilitar a localização dos erros
-		string ExceptionMessageNeste = ExceptionHelper.GetInnermostExceptionMessage(exception, out List<Exception>? ListaExcepiton);
+		string mensagemExcecaoInterna = ExceptionHelper.GetInnermostExceptionMessage(exception, out List<Exception>? listaExcecoes);
 
 		OutputErrorApi resultado = new()
 		{
-			Mensagem = ExceptionMessageNeste,
+			Mensagem = mensagemExcecaoInterna,
 			StackTrace = exception.StackTrace,
 			Detalhes = [],
 			TipoExcecao = exception.GetType().Name
 		};
 
-		if (ListaExcepiton != null)
+		if (listaExcecoes != null)
 		{
 			resultado.Detalhes ??= [];
 			var erro = 0;
-			foreach (var exc in ListaExcepiton)
+			foreach (var exc in listaExcecoes)
 			{
 				resultado.Detalhes.Add($"Erro {erro++}: {exc.Message}");
 			}
@@ -110,9 +110,9 @@ public class ErrorHandlingMiddleware(RequestDelegate next, bool externalConsumer
 			else
 			{
 				var codigoHttp = (int)ExceptionHelper.GetExceptionCorrespondingStatusCode(exception);
-				if (int.TryParse(codigoHttp.ToString(), out var codigoInt) && codigoInt > 0)
+				if (codigoHttp > 0)
 				{
-					context.Response.StatusCode = codigoInt;
+					context.Response.StatusCode = codigoHttp;
 				}
 				else
 				{
