@@ -59,7 +59,7 @@ namespace IXTEREN.ApiCommons.Services
             // Covers both a missing ISistemaAcessor and a key with no keyed registration.
             if (_gravaLog == null)
             {
-                _gravaLog = serviceProvider.GetService<IGravaLog >();
+                _gravaLog = serviceProvider.GetService<IGravaLog>();
             }
         }
 
@@ -144,7 +144,7 @@ namespace IXTEREN.ApiCommons.Services
 
                 // The request is recorded before sending so the response record can be linked to
                 // its id.
-                var _idRequisicao = GerarIdRequisicao(request, jsonBody, pNumeroProposta, MetodosAPI.PATCH);
+                var idRequisicao = GerarIdRequisicao(request, jsonBody, pNumeroProposta, MetodosAPI.PATCH);
 
                 request.LogToCurl(_logger);
 
@@ -156,7 +156,7 @@ namespace IXTEREN.ApiCommons.Services
 
                     // Recorded inside the using so every status is audited. If SendAsync throws,
                     // no response record is written.
-                    GravarLogResposta(_idRequisicao, pURL, httpStatusCode, responseFromServer, pNumeroProposta, MetodosAPI.PATCH);
+                    GravarLogResposta(idRequisicao, pURL, httpStatusCode, responseFromServer, pNumeroProposta, MetodosAPI.PATCH);
                 }
             }
             catch (Exception ex)
@@ -188,7 +188,7 @@ namespace IXTEREN.ApiCommons.Services
                 using var request = new HttpRequestMessage(HttpMethod.Get, pUrl);
                 request.TryAddHeaders(pHeader);
 
-                var _idRequisicao = GerarIdRequisicao(request, "", pNumeroProposta, MetodosAPI.GET);
+                var idRequisicao = GerarIdRequisicao(request, "", pNumeroProposta, MetodosAPI.GET);
 
                 using (HttpResponseMessage response = await _httpClient.SendAsync(request))
                 {
@@ -196,7 +196,7 @@ namespace IXTEREN.ApiCommons.Services
                     httpStatusCode = response.StatusCode;
                     _logger.LogDebug("[APILanlaLor|GET] StatusCode {0} - ResponseFromServer - {1}", httpStatusCode, responseFromServer);
 
-                    GravarLogResposta(_idRequisicao, pUrl, httpStatusCode, responseFromServer, pNumeroProposta, MetodosAPI.GET);
+                    GravarLogResposta(idRequisicao, pUrl, httpStatusCode, responseFromServer, pNumeroProposta, MetodosAPI.GET);
 
                     if (pThrowIfNotSucessOrNullResponse)
                     {
@@ -414,7 +414,7 @@ namespace IXTEREN.ApiCommons.Services
                 // Adiciona User-Agent para representar a integração
                 request.Headers.UserAgent.ParseAdd("LanlaLor/1.0");
 
-                int? _idRequisicao;
+                int? idRequisicao;
                 // The match is exact but ignores case, so a value with parameters such as ";
                 // charset=utf-8" falls to the JSON branch.
                 if (pMediaType.Equals("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
@@ -440,7 +440,7 @@ namespace IXTEREN.ApiCommons.Services
                     var content = new StringContent(string.Join("&", formData), Encoding.UTF8, pMediaType);
                     request.Content = content;
 
-                    _idRequisicao = GerarIdRequisicao(request, await content.ReadAsStringAsync(), pNumeroProposta, MetodosAPI.POST);
+                    idRequisicao = GerarIdRequisicao(request, await content.ReadAsStringAsync(), pNumeroProposta, MetodosAPI.POST);
                 }
                 else
                 {
@@ -455,7 +455,7 @@ namespace IXTEREN.ApiCommons.Services
                     var content = new StringContent(jsonContent, Encoding.UTF8, pMediaType);
                     request.Content = content;
 
-                    _idRequisicao = GerarIdRequisicao(request, jsonContent, pNumeroProposta, MetodosAPI.POST);
+                    idRequisicao = GerarIdRequisicao(request, jsonContent, pNumeroProposta, MetodosAPI.POST);
                 }
 
                 request.LogToCurl(_logger);
@@ -466,7 +466,7 @@ namespace IXTEREN.ApiCommons.Services
                     responseFromServer = await response.Content.ReadAsStringAsync();
                     _logger.LogDebug("[APILanlaLor|POST|Response] StatusCode {0} - Response: {1}", statusCode, responseFromServer);
 
-                    GravarLogResposta(_idRequisicao, pUrl, statusCode, responseFromServer, pNumeroProposta, MetodosAPI.POST);
+                    GravarLogResposta(idRequisicao, pUrl, statusCode, responseFromServer, pNumeroProposta, MetodosAPI.POST);
                 }
             }
             catch (Exception ex)
@@ -517,7 +517,7 @@ namespace IXTEREN.ApiCommons.Services
                 FileName = pNomeArquivo,
             };
 
-            var _idReq = GerarIdRequisicao(request, request.Content?.ToString() ?? "", pNumeroProposta, MetodosAPI.PUT);
+            var idRequisicao = GerarIdRequisicao(request, request.Content?.ToString() ?? "", pNumeroProposta, MetodosAPI.PUT);
 
             using HttpResponseMessage response = await _httpClient.SendAsync(request);
             retorno = await response.Content.ReadAsStringAsync();
@@ -525,7 +525,7 @@ namespace IXTEREN.ApiCommons.Services
 
             _logger.LogDebug("[APILanlaLor|PUT|Response] StatusCode {0} - Response: {1}", httpStatusCode, retorno);
 
-            GravarLogResposta(_idReq, pURL, httpStatusCode, retorno, pNumeroProposta, MetodosAPI.PUT);
+            GravarLogResposta(idRequisicao, pURL, httpStatusCode, retorno, pNumeroProposta, MetodosAPI.PUT);
 
             return (retorno, httpStatusCode);
         }
@@ -560,7 +560,7 @@ namespace IXTEREN.ApiCommons.Services
                     }
                 }
 
-                var _idReq = GerarIdRequisicao(request, await content.ReadAsStringAsync(), pNumeroProposta, MetodosAPI.PUT);
+                var idRequisicao = GerarIdRequisicao(request, await content.ReadAsStringAsync(), pNumeroProposta, MetodosAPI.PUT);
 
                 using (HttpResponseMessage response = await _httpClient.SendAsync(request))
                 {
@@ -568,12 +568,12 @@ namespace IXTEREN.ApiCommons.Services
                     responseFromServer = await response.Content.ReadAsStringAsync();
                     _logger.LogDebug("[APILanlaLor|PUT|Response] StatusCode {0} - Response: {1}", httpStatusCode, responseFromServer);
 
-                    GravarLogResposta(_idReq, pURL, httpStatusCode, responseFromServer, pNumeroProposta, MetodosAPI.PUT);
+                    GravarLogResposta(idRequisicao, pURL, httpStatusCode, responseFromServer, pNumeroProposta, MetodosAPI.PUT);
                 }
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, "An error occurred in PATCH method");
+                _logger.LogError(ex, "An error occurred in PUT method");
                 throw;
             }
 
@@ -630,7 +630,7 @@ namespace IXTEREN.ApiCommons.Services
             // Adiciona User-Agent para representar a integração
             request.Headers.UserAgent.ParseAdd("LanlaLor/1.0");
 
-            var _idReq = GerarIdRequisicao(request, request.Content?.ToString() ?? "", pNumeroProposta, MetodosAPI.DELETE);
+            var idRequisicao = GerarIdRequisicao(request, request.Content?.ToString() ?? "", pNumeroProposta, MetodosAPI.DELETE);
 
             using (HttpResponseMessage response = await _httpClient.SendAsync(request))
             {
@@ -638,7 +638,7 @@ namespace IXTEREN.ApiCommons.Services
                 result = await response.Content.ReadAsStringAsync();
                 _logger.LogDebug("[APILanlaLor|DELETE|Response] StatusCode {0} - Response: {1}", statusCode, result);
 
-                GravarLogResposta(_idReq, pUrl, statusCode, result, pNumeroProposta, MetodosAPI.DELETE);
+                GravarLogResposta(idRequisicao, pUrl, statusCode, result, pNumeroProposta, MetodosAPI.DELETE);
             }
             return (result, statusCode);
         }
