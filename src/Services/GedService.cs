@@ -33,17 +33,14 @@ public class GedService : BaseService, IGedService, IScoped
         // still be built; only the local attach path dereferences it.
         _propostaService = serviceProvider.GetService<IPropostaService>();
 
-        // This hard cast throws InvalidCastException if the settings object does not also
-        // implement IConfigAmbiente.
-        var configAmbiente = (IConfigAmbiente)appSettings;
         // Missing URL or key fails at construction, so a misconfigured environment breaks
         // dependency resolution instead of the first request.
-        if (string.IsNullOrWhiteSpace(configAmbiente.UrlApiGed))
+        if (string.IsNullOrWhiteSpace(appSettings.UrlApiGed))
         {
             throw new InvalidOperationException("UrlApiGed não configurada nas variáveis de ambiente.");
         }
 
-        if (string.IsNullOrWhiteSpace(configAmbiente.ApiKeyGed))
+        if (string.IsNullOrWhiteSpace(appSettings.ApiKeyGed))
         {
             throw new InvalidOperationException("ApiKeyGed não configurada nas variáveis de ambiente.");
         }
@@ -51,8 +48,8 @@ public class GedService : BaseService, IGedService, IScoped
         var httpClient = httpClientFactory.CreateClient();
         // Every request made by this client sends the key as a default header, so it is set once
         // here and not per call.
-        httpClient.DefaultRequestHeaders.Add("x-api-key", configAmbiente.ApiKeyGed);
-        _client = new WebApiGedClient(configAmbiente.UrlApiGed, httpClient);
+        httpClient.DefaultRequestHeaders.Add("x-api-key", appSettings.ApiKeyGed);
+        _client = new WebApiGedClient(appSettings.UrlApiGed, httpClient);
     }
 
     public async Task<BaseResponse> SalvarDocumentoAsync(int sistema, GEDRequest request)
@@ -135,9 +132,9 @@ public class GedService : BaseService, IGedService, IScoped
     {
         // The document is registered on the proposal only when the file was actually written, so
         // an existing file or a bad path never produces a duplicate record.
-        if (GravarArquivoDiretorioGed(pNumeroProposta, pArquivo, pNomeArquivo, out var pTamanho))
+        if (GravarArquivoDiretorioGed(pNumeroProposta, pArquivo, pNomeArquivo, out var tamanho))
         {
-            _propostaService!.IncluirDocumento(pNumeroProposta, pNomeArquivo, pTipoDocumento, pFormato, pTamanho, pCodigoUsuario);
+            _propostaService!.IncluirDocumento(pNumeroProposta, pNomeArquivo, pTipoDocumento, pFormato, tamanho, pCodigoUsuario);
         }
     }
 
