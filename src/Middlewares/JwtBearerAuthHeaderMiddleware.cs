@@ -72,7 +72,7 @@ public class JwtBearerAuthHeaderMiddleware
         }
         // The identity carries the "Bearer" authentication type, so IsAuthenticated is true for the
         // validated caller.
-        var principal = new ClaimsPrincipal(new ClaimsIdentity(claims, "Bearer"));
+        var principal = new ClaimsPrincipal(new ClaimsIdentity(claims, IxterenAuthenticationDefaults.AuthenticationScheme));
         context.User = principal;
         await _next(context);
     }
